@@ -68,10 +68,10 @@ namespace Welmelio.Helpers
 				{
 					throw new ArgumentOutOfRangeException("value", "Must be greater than 1000");
 				}
-				// This sets how often the list is scanned. The overrun threshold is
-				// _watchdogTimeoutInSeconds, fixed at 1, so a call running 1.5 s is reported at
-				// the first tick after it passes 1 s, whatever interval is set here.
+				// This sets how often the list is scanned, and the overrun threshold
+				// _watchdogTimeoutInSeconds in whole seconds.
 				_watchdog.Interval = value;
+				_watchdogTimeoutInSeconds = (int)(value / 1000);
 			}
 		}
 
