@@ -27,9 +27,20 @@ namespace Tests
 			Assert.Equal("seven7", received);
 			Assert.Equal(Thread.CurrentThread.ManagedThreadId, threadId);
 
-			TargetInvocationException e = Assert.Throws<TargetInvocationException>(() =>
-				ThreadHelper.FireAndWait(new Action(() => { throw new InvalidOperationException("broken"); }), new object[0]));
+			Listener listener = new Listener();
+			Debug.Listeners.Add(listener);
+			TargetInvocationException e;
+			try
+			{
+				e = Assert.Throws<TargetInvocationException>(() =>
+					ThreadHelper.FireAndWait(new Action(() => { throw new InvalidOperationException("broken"); }), new object[0]));
+			}
+			finally
+			{
+				Debug.Listeners.Remove(listener);
+			}
 			Assert.Equal("broken", e.InnerException.Message);
+			Assert.Contains("EXCEPTION!", listener.ToString());
 		}
 
 		[Fact]
