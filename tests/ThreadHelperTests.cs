@@ -63,6 +63,22 @@ namespace Tests
 			Assert.True(ranAfterReturn);
 			Assert.Equal("word", received);
 			Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, threadId);
+
+			// A throwing delegate is reported at its EndInvoke callback and goes no further: an
+			// exception leaving that callback on a pool thread would end the process.
+			Listener listener = new Listener();
+			Debug.Listeners.Add(listener);
+			try
+			{
+				Delegate wrapper = (Delegate)typeof(ThreadHelper).GetField("_wrapperInstance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				AsyncCallback callback = (AsyncCallback)typeof(ThreadHelper).GetField("_endInvokeCallback", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+				callback((IAsyncResult)wrapper.GetType().GetMethod("BeginInvoke").Invoke(wrapper, new object[] { new Action(() => { throw new InvalidOperationException("broken"); }), new object[0], null, null }));
+			}
+			finally
+			{
+				Debug.Listeners.Remove(listener);
+			}
+			Assert.Contains("EXCEPTION at Endinvoke!", listener.ToString());
 		}
 
 		/// <summary>

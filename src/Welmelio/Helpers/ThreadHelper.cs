@@ -251,9 +251,8 @@ namespace Welmelio.Helpers
 				Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : EXCEPTION at Endinvoke!", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture)));
 				Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : {1}", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), e.ToString()));
 				Debug.WriteLine("===================================");
-				// This rethrow leaves the async callback on a pool thread, where an unhandled
-				// exception normally ends the process.
-				throw;
+				// Not rethrown: this callback runs on a pool thread, where an unhandled exception
+				// would end the process.
 			}
 			finally
 			{
