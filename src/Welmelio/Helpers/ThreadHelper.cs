@@ -138,7 +138,7 @@ namespace Welmelio.Helpers
 			/// <summary>
 			/// The internal getter for the <see cref="Delegate"/> that is being kept track of.
 			/// </summary>
-			internal Delegate Dude
+			internal Delegate TrackedDelegate
 			{
 				get { return _myDelegate; }
 			}
@@ -296,8 +296,8 @@ namespace Welmelio.Helpers
 					{
 						Debug.WriteLine("====== ThreadHelper Watchdog ======");
 						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Delegate unfinished after {1} seconds", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), (elapsedTime.TotalSeconds)));
-						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Called from: {1}", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), watchdogEntry.Dude.Target));
-						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Calling to : {1}", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), watchdogEntry.Dude.Method));
+						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Called from: {1}", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), watchdogEntry.TrackedDelegate.Target));
+						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Calling to : {1}", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), watchdogEntry.TrackedDelegate.Method));
 						Debug.WriteLine("===================================");
 
 						// Values cannot be changed while the keys are being enumerated, so overdue
