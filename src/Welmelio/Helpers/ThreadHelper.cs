@@ -295,7 +295,7 @@ namespace Welmelio.Helpers
 					if (elapsedTime.TotalSeconds > _watchdogTimeoutInSeconds)
 					{
 						Debug.WriteLine("====== ThreadHelper Watchdog ======");
-						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Delegate unfinished after {1} seconds", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), (elapsedTime.TotalSeconds)));
+						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Delegate unfinished after {1} seconds", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), elapsedTime.TotalSeconds));
 						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Called from: {1}", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), watchdogEntry.TrackedDelegate.Target));
 						Debug.WriteLine(String.Format(CultureInfo.CurrentCulture, "{0} : Calling to : {1}", currentTime.ToString("yyyy MM dd hh:mm:ss.fff", CultureInfo.CurrentCulture), watchdogEntry.TrackedDelegate.Method));
 						Debug.WriteLine("===================================");
